@@ -49,7 +49,7 @@ class CacheHandler
     {
         FusionMsg result = null;
 
-        switch(this.parser.getModuleByResponseType(msg))
+        switch((FusionMsgParser.Module)this.parser.getModuleByResponseType(msg))
         {
             #region Pumps Status
             case FusionMsgParser.Module.PumpsStatus:
@@ -216,7 +216,7 @@ class CacheHandler
         FusionMsg result = null;
         int pumpID;
 
-        switch (this.parser.getModuleByRequestType(msg))
+        switch ((FusionMsgParser.Module)this.parser.getModuleByRequestType(msg))
         {
 
             #region Pumps Status

@@ -83,6 +83,19 @@ public class FusionMsg
         }
     }
 
+    /// <summary>
+    /// The parameter as a whole number; a missing or empty one gives 0.
+    /// </summary>
+    internal int GetIntParameter(string p_strParameter)
+    {
+        string value = GetParameter(p_strParameter);
+        if (value == string.Empty)
+        {
+            return 0;
+        }
+        return Convert.ToInt32(value);
+    }
+
 
         public void setMessageType (string p_strMessageType)
         {
@@ -285,6 +298,32 @@ public class FusionMsg
 }
 
 class FusionMsgParser{
+    /// <summary>
+    /// The topics CacheHandler files messages under; each value is the number the two
+    /// getModuleBy* methods return for it.
+    /// </summary>
+    public enum Module
+    {
+        PumpsStatus = 1,
+        PumpsSales = 2,
+        LastCompletedSales = 3,
+        PumpsTotalizers = 4,
+        PumpsPriceLevel = 5,
+        PumpsPriceChange = 6,
+        PumpsLastSale = 8,
+        PumpTankDeliveryAvailable = 9,
+        CompletedSalesDetails = 10,
+        ForecourtConfiguration = 11,
+        GradesConfiguration = 12,
+        GeneralConfiguration = 13,
+        PumpTankDeliveryTransaction = 14,
+        TankDeliveries = 15,
+        LastTankDeliveries = 16,
+        FusionVersion = 17,
+        MonthEndReset = 18,
+        TankProductsConfiguration = 19
+    }
+
     /// <summary>
     /// Checks run top to bottom and the first prefix match wins. A not-subscribed reply is routed
     /// by the request named in its REQ parameter. 0 means no topic matched.

@@ -135,8 +135,9 @@ partial class Log
         //Obtener todo los logs comprimidos
         String[] LogList = System.IO.Directory.GetFiles(System.IO.Directory.GetCurrentDirectory(), "FusionClass*gz");
 
-        // The reverse assumes GetFiles returns names in ascending order, so that the newest names
-        // come first. GetFiles does not guarantee any order.
+        // GetFiles does not guarantee any order, so the names are sorted first; the backup names
+        // carry their time, and the reverse puts the newest first.
+        Array.Sort(LogList, StringComparer.Ordinal);
         Array.Reverse(LogList);
             int listCount = LogList.Length;
             int backupCount = backupSlots;

@@ -31,6 +31,7 @@ namespace FusionClass
         public Fusion()
         {
             subscriptionList = new List<SubscriptionType>();
+            m_factory = new FusionMsgFactory();
         }
 
 

@@ -237,6 +237,44 @@ namespace FusionClass
             }
             return string.Empty;
         }
+
+        /// <summary>
+        /// Fills every field from a serialized last-sale or sale-detail reply; a parameter the
+        /// reply lacks leaves its field empty or 0, so nothing of an earlier sale is kept.
+        /// </summary>
+        public void SetSale(string p_strFusionMsg)
+        {
+            FusionMsg c_FusionMsg = new FusionMsg(p_strFusionMsg);
+
+            m_iPumpNr = c_FusionMsg.GetIntParameter("PM");
+            m_lSaleID = c_FusionMsg.GetIntParameter("SA");
+            m_lShiftID = c_FusionMsg.GetIntParameter("SHF");
+            m_iHoseNr = c_FusionMsg.GetIntParameter("HO");
+            m_iGradeNr = c_FusionMsg.GetIntParameter("GR");
+            m_strVolume = c_FusionMsg.GetParameter("VO");
+            m_strAmount = c_FusionMsg.GetParameter("AM");
+            m_strPPU = c_FusionMsg.GetParameter("PU");
+            m_strInitialVolume = c_FusionMsg.GetParameter("IVO");
+            m_strFinalVolume = c_FusionMsg.GetParameter("FVO");
+            m_iPriceLevel = c_FusionMsg.GetIntParameter("LV");
+            m_strTypeOfTransaction = c_FusionMsg.GetParameter("TTY");
+            m_strInitDateOfTransaction = c_FusionMsg.GetParameter("SDT");
+            m_strInitTimeOfTransaction = c_FusionMsg.GetParameter("STM");
+            m_strDateOfTransaction = c_FusionMsg.GetParameter("EDT");
+            m_strTimeOfTransaction = c_FusionMsg.GetParameter("ETM");
+            m_dPresetAmount = 0;
+            if (c_FusionMsg.GetParameter("PRA") != string.Empty)
+            {
+                m_dPresetAmount = System.Convert.ToDouble(c_FusionMsg.GetParameter("PRA"), System.Globalization.CultureInfo.InvariantCulture);
+            }
+            m_strPaymentType = c_FusionMsg.GetParameter("PAY_TY");
+            m_strPaymentInfo = c_FusionMsg.GetParameter("PAY_IN");
+            m_strPaymentAlarm = c_FusionMsg.GetParameter("PAY_AL");
+            m_strATCVO = c_FusionMsg.GetParameter("ATCVO");
+            m_strAVGTM = c_FusionMsg.GetParameter("AVGTM");
+            m_strATCIVO = c_FusionMsg.GetParameter("ATCIVO");
+            m_strATCFVO = c_FusionMsg.GetParameter("ATCFVO");
+        }
     }
 
     [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.AutoDual)]
@@ -343,6 +381,28 @@ namespace FusionClass
         public string GetTimeLastMeasure()
         {
             return m_strTimeLastMeasure;
+        }
+
+        /// <summary>
+        /// Fills the tank's fields from a serialized tank-info reply.
+        /// </summary>
+        public void SetTankInfo(string p_strFusionMsg)
+        {
+            FusionMsg c_FusionMsg = new FusionMsg(p_strFusionMsg);
+
+            m_iTankNr = c_FusionMsg.GetIntParameter("TK");
+            m_iProdNr = c_FusionMsg.GetIntParameter("PNR");
+            m_strTankVolumeCapacity = c_FusionMsg.GetParameter("CAP");
+            m_strTankMeasureUnit = c_FusionMsg.GetParameter("MU");
+            m_strTankTemperatureUnit = c_FusionMsg.GetParameter("TU");
+            m_strTankFuelHeight = c_FusionMsg.GetParameter("FH");
+            m_strTankFuelVolume = c_FusionMsg.GetParameter("FV");
+            m_strTankFuelTemperature = c_FusionMsg.GetParameter("FT");
+            m_strTankWaterHeight = c_FusionMsg.GetParameter("WH");
+            m_strTankWaterVolume = c_FusionMsg.GetParameter("WV");
+            m_strTankAlarms = c_FusionMsg.GetParameter("AL");
+            m_strDateLastMeasure = c_FusionMsg.GetParameter("LMD");
+            m_strTimeLastMeasure = c_FusionMsg.GetParameter("LMT");
         }
     }
 
@@ -521,6 +581,56 @@ namespace FusionClass
         public string GetStatus()
         {
             return strStatus;
+        }
+
+        /// <summary>
+        /// Reads tank tankNr of a delivery reply, whose per-tank keys start with T001, T002 and
+        /// so on, like the products of a products reply.
+        /// </summary>
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public bool SetTankDelivery(FusionMsg c_FusionMsg, int tankNr)
+        {
+            SetTankDelivery(c_FusionMsg, "T" + string.Format("{0:000}", tankNr));
+            return true;
+        }
+
+        /// <summary>
+        /// Reads one tank's last delivery, whose per-tank keys carry no prefix; true when the
+        /// reply gives the delivery a status.
+        /// </summary>
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public bool SetTankDelivery(string p_strFusionMsg)
+        {
+            SetTankDelivery(new FusionMsg(p_strFusionMsg), string.Empty);
+            return strStatus != string.Empty;
+        }
+
+        private void SetTankDelivery(FusionMsg c_FusionMsg, string tankPrefix)
+        {
+            lDeliveryId = c_FusionMsg.GetIntParameter("DID");
+            tankCount = c_FusionMsg.GetIntParameter("TCOUNT");
+            strEndDate = c_FusionMsg.GetParameter("EDT");
+            strEndTime = c_FusionMsg.GetParameter("ETM");
+            strStartDate = c_FusionMsg.GetParameter("SDT");
+            strStartTime = c_FusionMsg.GetParameter("STM");
+            strSource = c_FusionMsg.GetParameter("SRC");
+            strStatus = c_FusionMsg.GetParameter("ST");
+
+            iTankId = c_FusionMsg.GetIntParameter(tankPrefix + "TID");
+            strFinalProdHeigth = c_FusionMsg.GetParameter(tankPrefix + "FPH");
+            strFinalProdVol = c_FusionMsg.GetParameter(tankPrefix + "FPV");
+            strFinalWaterHeigth = c_FusionMsg.GetParameter(tankPrefix + "FWH");
+            strFinalWaterLevel = c_FusionMsg.GetParameter(tankPrefix + "FWL");
+            strFinalTemperature = c_FusionMsg.GetParameter(tankPrefix + "FTE");
+            strFinalProdVolTC = c_FusionMsg.GetParameter(tankPrefix + "FPVTC");
+            strDelVol = c_FusionMsg.GetParameter(tankPrefix + "DVO");
+            strDelVolTC = c_FusionMsg.GetParameter(tankPrefix + "DVOTC");
+            strInitProdTemperature = c_FusionMsg.GetParameter(tankPrefix + "IPT");
+            strInitProdHeigth = c_FusionMsg.GetParameter(tankPrefix + "IPH");
+            strInitProdVol = c_FusionMsg.GetParameter(tankPrefix + "IPV");
+            strInitWaterHeigth = c_FusionMsg.GetParameter(tankPrefix + "IWH");
+            strInitWaterLv = c_FusionMsg.GetParameter(tankPrefix + "IWL");
+            strInitProdVolTC = c_FusionMsg.GetParameter(tankPrefix + "IPVTC");
         }
     }
 
