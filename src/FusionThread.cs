@@ -53,6 +53,9 @@ internal class FusionThread
         }
         if (m_pInstance == null)
         {
+            // The new thread connects at once, so it must find this address, not the last one.
+            m_strServer = p_strFusionIP;
+            m_iPort = p_iPort;
             createInstance();
         }
         if (isConnected() == false)
@@ -208,11 +211,13 @@ internal class FusionThread
 
     /// <summary>
     /// The timeout is reset to 1000 ms on every new instance, so a value set earlier through
-    /// setTimeout does not carry over.
+    /// setTimeout does not carry over; nothing is received yet, so the first connect drains the
+    /// controller's replies as on the first start.
     /// </summary>
     private static void createInstance()
     {
         m_iTimeout = 1000;
+        m_lastMsgReceivedTime = 0;
 
         m_pInstance = new FusionThread();
         m_bStopFlag = false;
