@@ -36,13 +36,13 @@ class FusionConnection
     }
 
     /// <summary>
-    /// setTimeout is called before the null check, so it throws when m_oClient is null.
+    /// Does nothing when the connection never reached the controller (m_oClient is null).
     /// </summary>
     public void Disconnect()
     {
-        m_oClient.setTimeout(0);
         if (m_oClient != null)
         {
+            m_oClient.setTimeout(0);
             m_oClient.disconnect();
         }
 

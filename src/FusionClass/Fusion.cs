@@ -289,7 +289,7 @@ namespace FusionClass
             {
                 return 0;
             }
-            return 0;
+            return 1;
         }
 
         public int GetTotalizers(int p_iPump, int p_iHose, ref string p_strTotalVolume, ref string p_strTotalMoney)
@@ -470,7 +470,7 @@ namespace FusionClass
             }
             // The hose is still unknown, so the configuration is searched for a hose carrying
             // exactly p_gradeNum. If a second hose matches, p_hose is emptied because the hose is
-            // ambiguous. The value stored is the hose's grade number, not its index.
+            // ambiguous. The value stored is the hose's number, its index in o_Hose.
             for (int i = 0; i < fcrt.o_Pump[p_iPump].o_Hose.Length; i++)
             {
               FusionHose oneHose = fcrt.o_Pump[p_iPump].o_Hose[i];
@@ -482,7 +482,7 @@ namespace FusionClass
               {
                   if (String.IsNullOrEmpty(p_hose))
                   {
-                      int hoseParse = fcrt.o_Pump[p_iPump].o_Hose[i].m_iGradeNr;
+                      int hoseParse = i;
                       p_hose = hoseParse.ToString();
                   }
                   else

@@ -1036,12 +1036,12 @@ namespace FusionClassInterop
             {
                 return false;
             }
-            // This scans m_iHoses entries, not the array length, and returns the first non-null
-            // hose whose m_iPhysicalID equals p_hose. If m_iHoses is larger than the array, the
-            // indexing throws.
+            // This scans hoses 1 to m_iHoses, where SetConfig files them, not the array length, and
+            // returns the first non-null hose whose m_iPhysicalID equals p_hose. If m_iHoses is
+            // larger than the array, the indexing throws.
             Int32 count = fusionPump.m_iHoses;
 
-            for (Int32 i = 0; i < count; ++i)
+            for (Int32 i = 1; i <= count; ++i)
             {
 
                 FusionHose fusionHose = fusionHoses[i];
