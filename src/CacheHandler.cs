@@ -837,10 +837,10 @@ class CacheHandler
         }
         if (p_msg.getEventType().StartsWith("RES_PUMP_GET_TOTALS_ID"))
         {
-            if (aux.Contains(pumpID))
+            if (totalizers.Contains(pumpID))
             {
                 aux = (Hashtable)totalizers[pumpID];
-                aux.Remove(pumpID);
+                totalizers.Remove(pumpID);
             }
 
             IEnumerator f = p_msg.getParameters().Keys.GetEnumerator();

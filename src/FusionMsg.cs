@@ -42,8 +42,7 @@ public class FusionMsg
         {
 
             // Field order here must match the indexes read in Deserialize: user, message type,
-            // event, destination, origin. Deserialize reads index 6 as origin and 7 as
-            // destination, the reverse of the order written here.
+            // event, destination, origin.
             strMessage = "|5|2|" + m_strUserID + szSep + m_strMessageType + szSep + m_strEventType + szSep + m_strDestination + szSep + m_strOrigin + szSep;
 
             if (m_mapParameters != null)
@@ -238,10 +237,10 @@ public class FusionMsg
                         m_strEventType = arrayParameters[5];
                     break;
                     case 6:
-                        m_strOrigin = arrayParameters[6];
+                        m_strDestination = arrayParameters[6];
                     break;
                     case 7:
-                        m_strDestination = arrayParameters[7];
+                        m_strOrigin = arrayParameters[7];
                     break;
                     default:
                 string strTempParams = arrayParameters[i];
@@ -262,14 +261,16 @@ public class FusionMsg
                                 m_mapParameters.Add(aarTempParam[0],aarTempParam[1]);
                             }
                         }
-                        else
+                        // A field without '=' carries no parameter and is skipped.
+                        else if (aarTempParam.Length > 2)
                         {
                           int strTempLen;
 
                           // When the value contains '=', the key is the text before the first '='.
-                          // "=#" skips one extra character. For example, "A=#x=y$z" gives key "A"
-                          // and value "x=yz", because every '$' is removed below.
-                          if (strTempParams.Contains("=#"))
+                          // "=#" right after the key skips one extra character. For example,
+                          // "A=#x=y$z" gives key "A" and value "x=yz", because every '$' is removed
+                          // below.
+                          if (strTempParams.StartsWith(aarTempParam[0] + "=#"))
                           {
                               strTempLen = aarTempParam[0].Length + 2; // add the len o the separators
                           }
