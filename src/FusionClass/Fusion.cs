@@ -244,7 +244,7 @@ namespace FusionClass
             // full sale detail is fetched by ID. GetSale returns 0 without changing the sale when
             // the ID is 0.
             if (string.IsNullOrEmpty(sale.GetFinalVolume()) || string.IsNullOrEmpty(sale.GetInitialVolume()) || string.IsNullOrEmpty(sale.GetInitDateOfTransaction()) ||
-                string.IsNullOrEmpty(sale.GetInitTimeOfTransaction()) || string.IsNullOrEmpty(sale.GetTimeOfTransaction()) || string.IsNullOrEmpty(sale.GetInitDateOfTransaction()))
+                string.IsNullOrEmpty(sale.GetInitTimeOfTransaction()) || string.IsNullOrEmpty(sale.GetTimeOfTransaction()) || string.IsNullOrEmpty(sale.GetDateOfTransaction()))
             {
                 int saleId = sale.GetSaleID();
                 GetSale(saleId, sale);
@@ -275,7 +275,7 @@ namespace FusionClass
             return 1;
         }
 
-        public int UnPaySale(int p_lSaleID, int pumpNR, string st_errorMessage, string st_status)
+        public int UnPaySale(int p_lSaleID, int pumpNR, ref string st_errorMessage, ref string st_status)
         {
             FusionMsg response = null;
             response = m_pFusionConnection.FusionSendReceive(m_factory.getUnPaySale(p_lSaleID));
@@ -333,8 +333,9 @@ namespace FusionClass
                     response = m_pFusionConnection.FusionSendReceive(m_factory.getPumpStatus(index));
                     // Every status maps to one digit per pump, in pump order. IDLE and AUTHORIZED
                     // map to 1, ERROR to 0, STARTING and FUELLING to 9, CALLING to 5, and anything
-                    // else to 4. For example, three pumps idle, calling and fuelling give "159".
-                    string pumpStatus = response.GetParameter("ST");
+                    // else to 4, a pump that does not answer among them. For example, three pumps
+                    // idle, calling and fuelling give "159".
+                    string pumpStatus = (response != null) ? response.GetParameter("ST") : string.Empty;
                     if (pumpStatus == "IDLE")
                         status += "1";
                     else if (pumpStatus == "AUTHORIZED")
@@ -598,8 +599,7 @@ namespace FusionClass
 
         public int GetPaf1Sale(int p_lSaleID, ref FusionSale p_sale, ref FusionGrade p_grade, ref string attendantdID)
         {
-            GetSale(p_lSaleID, p_sale);
-            if (p_sale == null)
+            if (p_sale == null || GetSale(p_lSaleID, p_sale) != 1)
             {
                 return 0;
             }
@@ -866,6 +866,10 @@ namespace FusionClass
             FusionMsg response;
 
             response = m_pFusionConnection.FusionSendReceive(m_factory.getTankInfo(p_iTank));
+            if (response == null)
+            {
+                return 0;
+            }
             p_pTankInfo.SetTankInfo(response.Serialize());
 
             return 1;
@@ -1116,7 +1120,8 @@ namespace FusionClass
             {
                 return false;
             }
-            p_iPump = System.Convert.ToInt32(tmp.GetParameter("PM"));
+            if (tmp.GetParameter("PM") != string.Empty)
+                p_iPump = System.Convert.ToInt32(tmp.GetParameter("PM"));
             p_strStatus = tmp.GetParameter("ST");
             p_strMsg = tmp.GetParameter("MSG");
 
@@ -1180,7 +1185,12 @@ namespace FusionClass
 
         public bool GetLastTankDelivery(int tankId, FusionTankDelivery tankDelivery)
         {
-            return tankDelivery.SetTankDelivery( m_pFusionConnection.FusionSendReceive(m_factory.getLastTankDelivery(tankId)).Serialize());
+            FusionMsg response = m_pFusionConnection.FusionSendReceive(m_factory.getLastTankDelivery(tankId));
+            if (response == null)
+            {
+                return false;
+            }
+            return tankDelivery.SetTankDelivery(response.Serialize());
         }
         public bool GetFusionVersionInfo(ref string strMacAddress, ref string binVersion, ref string hardwareVersion, ref string strOS)
         {

@@ -91,7 +91,7 @@ namespace FusionClass
                grade.m_gradeID = c_FusionMsg.GetParameter("G" + string.Format("{0:000}", c_grade) + "GID");
                grade.m_gradeColor = c_FusionMsg.GetParameter("G" + string.Format("{0:000}", c_grade) + "COL");
                
-               m_grades.Add(c_grade, grade);               
+               m_grades[c_grade] = grade;               
                }
            }
            return true;

@@ -330,7 +330,7 @@ namespace FusionClass
 
         public string GetTankMeasureCapacity()
         {
-            return m_strTankMeasureUnit;
+            return m_strTankVolumeCapacity;
         }
 
         public string GetTankTemperatureUnitType()
@@ -406,11 +406,7 @@ namespace FusionClass
         }
     }
 
-    /// <summary>
-    /// The ProgId is the same as FusionTankInfo's, so COM lookup by that name resolves to only one
-    /// of the two classes.
-    /// </summary>
-    [System.Runtime.InteropServices.ProgId("FusionTankInfo")]
+    [System.Runtime.InteropServices.ProgId("FusionTankDelivery")]
     [System.Runtime.InteropServices.ComVisible(true)]
     [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.AutoDual)]
     public class FusionTankDelivery

@@ -602,9 +602,9 @@ namespace FusionClassInterop
                               ref l_tmpTxt));
         } /// GetLastSale Function
 
-        public int UnPaySale(Int32 p_lSaleID, Int32 pumpNR, String st_errorMessage, String st_status)
+        public int UnPaySale(Int32 p_lSaleID, Int32 pumpNR, ref String st_errorMessage, ref String st_status)
         {
-            return fusion.UnPaySale(p_lSaleID, pumpNR, st_errorMessage, st_status);
+            return fusion.UnPaySale(p_lSaleID, pumpNR, ref st_errorMessage, ref st_status);
         }  /// UnPaySale Function
 
 
@@ -916,8 +916,7 @@ namespace FusionClassInterop
         {
             FusionPump fusionPump = null;
             fusionPump = new FusionPump();
-            fusion.GetPump(ref p_pumpNR, ref fusionPump);
-            if (fusionPump == null)
+            if (!fusion.GetPump(ref p_pumpNR, ref fusionPump))
             {
 
                 return false;
@@ -933,8 +932,11 @@ namespace FusionClassInterop
         {
             FusionForecourt fusionForecourt;
             fusionForecourt = fusion.GetConfig();
-            // Unlike GetGradeColor, this has no null check on the configuration. An unknown grade
-            // is reported through an empty name.
+            if (fusionForecourt == null)
+            {
+                return false;
+            }
+            // An unknown grade is reported through an empty name.
             p_GradeName = fusionForecourt.GetGradeByID(p_GradeNR);
             if (p_GradeName == String.Empty)
             {
