@@ -16,6 +16,8 @@ internal class FusionThread
     private static bool m_bStopFlag;
     private static TcpClient m_client;
     static Mutex mutex = new Mutex();
+    private static object m_sendLock = new object();
+    private static Thread m_sendingThread;
     private static TcpClient m_clientSlave;
     private static string m_strServer;
     private static int m_iPort;
@@ -44,8 +46,8 @@ internal class FusionThread
     {
         mutex.WaitOne();
 
-        // Only a new address that does not start with the current one, while connected and not in
-        // SLAVE mode, tears the old instance down; an empty address never does.
+        // Only a new address other than the current one, while connected and not in SLAVE mode,
+        // tears the old instance down; an empty address never does.
         if (checkIpChanged(p_strFusionIP))
         {
             m_pInstance.disconnect();
@@ -151,10 +153,14 @@ internal class FusionThread
 
             data = System.Text.Encoding.ASCII.GetBytes(msg.Serialize());
             c_Logger.LogInfo("To Fusion with timeout: " + msg.Serialize());
-            var oldTimeout = m_client.GetStream().WriteTimeout;
-            m_client.GetStream().WriteTimeout = timeout;
-            m_client.GetStream().Write(data, 0, data.Length);
-            m_client.GetStream().WriteTimeout = oldTimeout;
+            // One write at a time: the background thread and the callers share the stream.
+            lock (m_sendLock)
+            {
+                var oldTimeout = m_client.GetStream().WriteTimeout;
+                m_client.GetStream().WriteTimeout = timeout;
+                m_client.GetStream().Write(data, 0, data.Length);
+                m_client.GetStream().WriteTimeout = oldTimeout;
+            }
             m_lastMsgTime = getTime();
             return true;
         }
@@ -178,7 +184,10 @@ internal class FusionThread
             c_Logger.LogInfo("To Fusion : " + msg.Serialize());
             // Any write failure closes the client, so isConnected turns false and mainLoop starts
             // a fresh connect on its next pass.
-            m_client.GetStream().Write(data, 0, data.Length);
+            lock (m_sendLock)
+            {
+                m_client.GetStream().Write(data, 0, data.Length);
+            }
             m_lastMsgTime = getTime();
         }
         catch (Exception e)
@@ -212,18 +221,23 @@ internal class FusionThread
     /// <summary>
     /// The timeout is reset to 1000 ms on every new instance, so a value set earlier through
     /// setTimeout does not carry over; nothing is received yet, so the first connect drains the
-    /// controller's replies as on the first start.
+    /// controller's replies as on the first start. The loop of the instance before, already told
+    /// to stop, ends before the stop flag is reset for the new one.
     /// </summary>
     private static void createInstance()
     {
+        if (m_sendingThread != null)
+        {
+            m_sendingThread.Join();
+        }
         m_iTimeout = 1000;
         m_lastMsgReceivedTime = 0;
 
         m_pInstance = new FusionThread();
         m_bStopFlag = false;
-        Thread sendingThread = new Thread(m_pInstance.mainLoop);
-        sendingThread.Name = "FusionThread";
-        sendingThread.Start();
+        m_sendingThread = new Thread(m_pInstance.mainLoop);
+        m_sendingThread.Name = "FusionThread";
+        m_sendingThread.Start();
 
         c_Logger.LogInfo("**** Fusion Class ****");
         c_Logger.LogInfo("Creating thread...");
@@ -290,9 +304,9 @@ internal class FusionThread
                 data_ = new Byte[8];
                 Array.Clear(data_, 0, 8);
 
-                // A header split across reads is not reassembled here, and a header that is not
-                // numeric throws, ends the loop and drops the rest of the stream for this pass.
-                m_client.GetStream().Read(data_, 0, data_.Length);
+                // A header split across reads is waited for whole; a header that is not numeric
+                // throws, ends the loop and drops the rest of the stream for this pass.
+                m_client.GetStream().ReadExactly(data_, 0, data_.Length);
                 if (data_ != null && data_.Length >= 8)
                 {
                     s_msg = System.Text.Encoding.ASCII.GetString(data_, 0, 8);
@@ -362,7 +376,7 @@ internal class FusionThread
     private static bool checkIpChanged(string newIp)
     {
         if((m_strServer != null) &&
-            !newIp.StartsWith(m_strServer) &&
+            (newIp != m_strServer) &&
             (newIp != "") &&
             (cache.getFTMode() != "SLAVE") && 
             (m_pInstance != null) &&
@@ -386,6 +400,9 @@ internal class FusionThread
         try
         {
             serverEndPoint = new IPEndPoint(IPAddress.Parse(m_strServer), m_iPort);
+            // A client closed by a failed send cannot connect again, so each attempt takes a new one.
+            m_client.Close();
+            m_client = new TcpClient();
             m_client.Connect(serverEndPoint);
             c_Logger.LogInfo("FusionConnection::FusionConnect" + "[" + m_strServer + "] Connected !");
             return m_client.Connected;
@@ -517,6 +534,7 @@ internal class FusionThread
         {
             c_Logger.LogInfo("FusionTwins Mode: Will try to connect to slave IP...");
             m_strServer = cache.getSlaveIp();
+            m_client.Close();
             m_client = new TcpClient();
             msgSentToMaster = false;
             m_FTErrorCount = 0;
@@ -526,6 +544,7 @@ internal class FusionThread
         {
             c_Logger.LogInfo("FusionTwins Mode: Will try to connect to master IP...");
             m_strServer = cache.getMasterIp();
+            m_client.Close();
             m_client = new TcpClient();
             cache.updateFTMode("MASTER");
         }
@@ -600,6 +619,10 @@ internal class FusionThread
                 eGeneric = e;
                 c_Logger.LogInfo("FusionTwins Mode: Master" + "[" + cache.getMasterIp() + "] still down! Exception:" + eGeneric.Message);
             }
+            if (masterClient != null)
+            {
+                masterClient.Close();
+            }
 
             m_lastConnectionAttempt = getTime();
         }
@@ -650,6 +673,13 @@ internal class FusionThread
         {
             n = e;
             c_Logger.LogInfo("FusionTwins Mode: Unable to connect: " + n.Message);
+        }
+        finally
+        {
+            if (rd != null)
+            {
+                rd.Close();
+            }
         }
         disconnect();
     }

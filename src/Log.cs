@@ -6,10 +6,10 @@ partial class Log
     private bool logDaily;
     private int backupSlots;
     /// <summary>
-    /// This is a lazily created single instance. getInstance does not lock, so two threads calling
-    /// it for the first time at once can each create a Log.
+    /// The single instance, created with the class, so threads calling getInstance at once share
+    /// it.
     /// </summary>
-    private static Log m_pInstance = null;
+    private static Log m_pInstance = new Log();
     private bool rotatingLog = false;
 
     /// <summary>
@@ -81,43 +81,51 @@ partial class Log
             string config;
             string value;
             
-            line = sr.ReadLine();
-
-            while (line != null)
+            try
             {
-                // Only lines with exactly one ':' are used. Other lines are skipped, so values
-                // that contain ':' are ignored.
-                if (line.Split(':').Length == 2)
-                {
-                    config = line.Split(':')[0];
-                    value = line.Split(':')[1];
+                line = sr.ReadLine();
 
-                    if (config.StartsWith("LOG_SIZE"))
+                while (line != null)
+                {
+                    // Only lines with exactly one ':' are used. Other lines are skipped, so values
+                    // that contain ':' are ignored.
+                    if (line.Split(':').Length == 2)
                     {
-                        // A value that is not a number throws FormatException, and that stops the
-                        // log call.
-                        logSize = Convert.ToInt32(value);
-                    }
-                    else if (config.StartsWith("LOG_DAILY"))
-                    {
-                        // Only a value starting with "true" sets daily mode. Since nothing here
-                        // sets it back to false, once daily mode is on it stays on for this
-                        // instance.
-                        if (value.ToLower().StartsWith("true"))
+                        config = line.Split(':')[0];
+                        value = line.Split(':')[1];
+
+                        if (config.StartsWith("LOG_SIZE"))
                         {
-                            logDaily = true;
+                            // A value that is not a number throws FormatException, and that stops the
+                            // log call.
+                            logSize = Convert.ToInt32(value);
+                        }
+                        else if (config.StartsWith("LOG_DAILY"))
+                        {
+                            // Only a value starting with "true" sets daily mode; any other value turns
+                            // it off.
+                            if (value.ToLower().StartsWith("true"))
+                            {
+                                logDaily = true;
+                            }
+                            else
+                            {
+                                logDaily = false;
+                            }
+                        }
+                        else if (config.StartsWith("BACKUP_SLOTS"))
+                        {
+                            backupSlots = Convert.ToInt32(value);
                         }
                     }
-                    else if (config.StartsWith("BACKUP_SLOTS"))
-                    {
-                        backupSlots = Convert.ToInt32(value);
-                    }
+
+                    line = sr.ReadLine();
                 }
-
-                line = sr.ReadLine();
             }
-
-            sr.Close();
+            finally
+            {
+                sr.Close();
+            }
 
             return true;
         }
