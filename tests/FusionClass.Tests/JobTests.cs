@@ -37,18 +37,34 @@ public class JobTests
         int echoes = m_fixture.Controller.Received("ECHO").Count;
         Assert.True(StandIn.WaitFor(() => m_fixture.Controller.Received("ECHO").Count > echoes, 70000), "no background echo");
 
-        // The controller drops; the library notices on its next sends, and Connection reconnects
-        // with an empty cache, so the configuration is asked for again.
+        // The controller drops; the library notices on its next sends and reconnects by itself
+        // with an emptied cache, so the general configuration is asked for again.
         int pumps = 0;
         Assert.True(fusion.GetPumpsCount(ref pumps));
         m_fixture.RestartController();
         Assert.True(StandIn.WaitFor(() => { fusion.PumpOpen(1); return !fusion.ConnectionStatus(); }, 5000));
+        Assert.True(StandIn.WaitFor(() => fusion.ConnectionStatus(), 5000), "not reconnected by itself");
         Thread.Sleep(3500);
         fusion.Connection(ControllerFixture.Address);
         Assert.True(fusion.ConnectionStatus());
         Assert.True(fusion.GetPumpsCount(ref pumps));
         Assert.Equal(3, pumps);
-        Assert.NotEmpty(m_fixture.Controller.Received("REQ_FCRT_PUMPS_CONFIG"));
+        Assert.NotEmpty(m_fixture.Controller.Received("REQ_FCRT_GET_GRAL_CONFIG"));
+
+        // Closed and opened again at once: the loop of the closed connection has ended.
+        File.WriteAllText("logenabled.bin", "LOG_SIZE:5\n");
+        try
+        {
+            fusion.Close();
+            fusion.Connection(ControllerFixture.Address);
+            Assert.True(fusion.ConnectionStatus());
+            Assert.Contains("Thread Main loop finished", File.ReadAllText("FusionClass.log"));
+        }
+        finally
+        {
+            File.Delete("logenabled.bin");
+            File.Delete("FusionClass.log");
+        }
 
         fusion.Dispose();
         Assert.True(StandIn.WaitFor(() => !fusion.ConnectionStatus(), 5000));
@@ -199,12 +215,19 @@ public class JobTests
         Assert.True(fusion.GetHoseByLogicalID(2, 22, ref ppu, ref tanks, ref gradeNr));
         Assert.Equal("1.389 3 3", ppu + " " + tanks + " " + gradeNr);
         Assert.False(fusion.GetHoseByLogicalID(2, 31, ref ppu, ref tanks, ref gradeNr));
+        pump = 0;
+        Assert.False(fusion.GetPumpHoses(ref pump, ref hoses));
 
         string gradeName = string.Empty, gradeColor = string.Empty;
         Assert.True(fusion.GetGrade(2, ref gradeName));
         Assert.Equal("Premium", gradeName);
         Assert.True(fusion.GetGradeColor(1, ref gradeName, ref gradeColor));
         Assert.Equal("Regular Green", gradeName + " " + gradeColor);
+        // Grades read again into the same forecourt replace the ones before.
+        FusionForecourt forecourt = new FusionForecourt();
+        Assert.True(forecourt.SetGrades("00000|5|2||POST|RES_FCRT_GRADES_CONFIG|||GRADES=1|G001GNR=1|G001DES=Regular||^", ref forecourt));
+        Assert.True(forecourt.SetGrades("00000|5|2||POST|RES_FCRT_GRADES_CONFIG|||GRADES=1|G001GNR=1|G001DES=Super||^", ref forecourt));
+        Assert.Equal("Super", forecourt.GetGradeDetail(1).m_gradeDescription);
 
         int products = 0;
         string productId = string.Empty, productNr = string.Empty, description = string.Empty, type = string.Empty;
@@ -264,7 +287,9 @@ public class JobTests
                                                    ref paymentType, ref alarm, ref paymentInfo, ref atcvo, ref avgtm, ref atcivo, ref atcfvo));
         Assert.Equal("3 103 5500.00 5510.00 CARD", lastPump + " " + lastSaleId + " " + initialVolume + " " + finalVolume + " " + paymentType);
 
-        Assert.Equal(1, fusion.UnPaySale(101, 1, string.Empty, string.Empty));
+        string unpayMessage = string.Empty, unpayStatus = string.Empty;
+        Assert.Equal(1, fusion.UnPaySale(101, 1, ref unpayMessage, ref unpayStatus));
+        Assert.Equal("Sale unpaid OK", unpayMessage + " " + unpayStatus);
         m_fixture.Controller.WaitForReceived("REQ_PAYMENT_UNPAY_SALE");
         saleId = 101;
         string error = "", errorCode = "";
@@ -536,6 +561,45 @@ public class JobTests
         Assert.False(fusion.ConnectionStatus());
         Assert.True(fusion.Close());
         ControllerFixture.Close(null);
+    }
+
+    [Fact]
+    public void Mistakes_ControllerGivesNoReply()
+    {
+        m_fixture.Disconnect();
+        string data = Path.Combine(Directory.GetCurrentDirectory(), "silent.txt");
+        File.WriteAllLines(data, new[] {
+            "REQ_FCRT_GET_GRAL_CONFIG > RES_FCRT_GET_GRAL_CONFIG|TWTY=STANDALONE",
+            "REQ_FCRT_PUMPS_CONFIG > RES_FCRT_PUMPS_CONFIG|PUMPS=1" });
+        StandIn silent = new StandIn(data, "127.0.0.5");
+        FusionInterop fusion = new FusionInterop();
+        try
+        {
+            fusion.Connection("127.0.0.5");
+            fusion.SetTimeout(500);
+            Fusion direct = new Fusion();
+            direct.Connection("127.0.0.5");
+            // No status for the one pump: it counts as unknown.
+            string status = string.Empty;
+            Assert.Equal(1, direct.ForecourtStatus(ref status));
+            Assert.Equal("4", status);
+            string name = "none";
+            Assert.False(fusion.GetGrade(1, ref name));
+            int product = 0;
+            string text = "none";
+            Assert.Equal(0, fusion.ATGInfo(1, ref product, ref text, ref text, ref text, ref text, ref text, ref text, ref text, ref text,
+                                           ref text, ref text, ref text));
+            ValueType deliveryId = 0;
+            Assert.False(fusion.GetLastTankDelivery(1, ref deliveryId, ref text, ref text, ref text, ref text, ref text, ref text, ref text,
+                                                    ref text, ref text, ref text, ref text, ref text, ref text, ref text, ref text, ref text,
+                                                    ref text, ref text, ref text, ref text));
+            Assert.Equal("none", text);
+        }
+        finally
+        {
+            ControllerFixture.Close(fusion);
+            silent.Dispose();
+        }
     }
 
     private static string Fields(FusionMsg p_msg, params string[] p_keys)

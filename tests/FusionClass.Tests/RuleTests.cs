@@ -1,4 +1,7 @@
 using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using FusionClass;
 using Xunit;
 
@@ -160,6 +163,55 @@ public class RuleTests
         info = null;
         Assert.False(fusion.PeriodSalesbySaleType("S", "11", "", ref info));
         Assert.Null(info);
+    }
+
+    [Fact]
+    public void MessageWithAFieldWithoutValueKeepsItsOtherFields()
+    {
+        FusionMsg msg = new FusionMsg("00045|5|2||POST|RES_PUMP_GET_INFO_ID_001|||FLAG|SM=FULLSERVICE||^");
+        Assert.Equal("RES_PUMP_GET_INFO_ID_001 FULLSERVICE", msg.getEventType() + " " + msg.GetParameter("SM"));
+    }
+
+    [Fact]
+    public void ReplyWithItsHeaderSplitAcrossReadsIsReadWhole()
+    {
+        m_fixture.Disconnect();
+        TcpListener listener = new TcpListener(IPAddress.Parse("127.0.0.6"), Module1.port);
+        listener.Start();
+        TcpClient controller = null;
+        // Answers the first request, the general configuration, in two writes, the first three
+        // characters of the header apart from the rest.
+        Thread answer = new Thread(() =>
+        {
+            controller = listener.AcceptTcpClient();
+            NetworkStream stream = controller.GetStream();
+            byte[] header = new byte[8];
+            stream.ReadExactly(header, 0, 8);
+            stream.ReadExactly(new byte[int.Parse(Encoding.ASCII.GetString(header, 0, 5))]);
+            byte[] reply = Encoding.ASCII.GetBytes(Msg("RES_FCRT_GET_GRAL_CONFIG", "TWTY", "STANDALONE").Serialize());
+            stream.Write(reply, 0, 3);
+            Thread.Sleep(300);
+            stream.Write(reply, 3, reply.Length - 3);
+        });
+        answer.Start();
+        FusionClassInterop.FusionInterop fusion = new FusionClassInterop.FusionInterop();
+        try
+        {
+            fusion.Connection("127.0.0.6");
+            answer.Join();
+            string type = string.Empty, ip = string.Empty;
+            Assert.True(fusion.GetFusionTwinsType(ref type, ref ip));
+            Assert.Equal("STANDALONE", type);
+        }
+        finally
+        {
+            ControllerFixture.Close(fusion);
+            listener.Stop();
+            if (controller != null)
+            {
+                controller.Close();
+            }
+        }
     }
 
     private static void RemoveLogFiles()
