@@ -657,6 +657,7 @@ internal class FusionThread
                 }
 
                 c_Logger.LogInfo("FusionTwins Mode: Slave Ip retrieved from file");
+                m_client.Close();
                 m_client = new TcpClient();
 
                 connect();

@@ -281,7 +281,7 @@ namespace FusionClass
             response = m_pFusionConnection.FusionSendReceive(m_factory.getUnPaySale(p_lSaleID));
             if (response != null)
             {
-                int tst = System.Convert.ToInt16(response.GetParameter("PM"));
+                int tst = response.GetIntParameter("PM");
                 st_errorMessage = response.GetParameter("MSG");
                 st_status = response.GetParameter("ST");
             }
