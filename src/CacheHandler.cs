@@ -49,7 +49,7 @@ class CacheHandler
     {
         FusionMsg result = null;
 
-        switch((FusionMsgParser.Module)this.parser.getModuleByResponseType(msg))
+        switch(this.parser.getModuleByResponseType(msg))
         {
             #region Pumps Status
             case FusionMsgParser.Module.PumpsStatus:
@@ -101,15 +101,15 @@ class CacheHandler
                 break;
             #endregion
 
-            #region Pumps Last Completed Sale
-            case FusionMsgParser.Module.PumpsLastSale:
-                int vPChangeKey = this.parser.getPumpID(msg);
+            #region VIR Reader Status
+            case FusionMsgParser.Module.VirReaderStatus:
+                int virId = this.parser.getPumpID(msg);
                 c_Logger.LogInfo("vpn. total vol=" + msg.GetParameter("TV"));
-                if (this.virCache.Contains(vPChangeKey))
+                if (this.virCache.Contains(virId))
                 {
-                    this.virCache.Remove(vPChangeKey);
+                    this.virCache.Remove(virId);
                 }
-                this.virCache.Add(vPChangeKey, msg);
+                this.virCache.Add(virId, msg);
                 break;
             #endregion
             #region Pumps Tank Deliveries 
@@ -216,7 +216,7 @@ class CacheHandler
         FusionMsg result = null;
         int pumpID;
 
-        switch ((FusionMsgParser.Module)this.parser.getModuleByRequestType(msg))
+        switch (this.parser.getModuleByRequestType(msg))
         {
 
             #region Pumps Status
@@ -297,16 +297,16 @@ class CacheHandler
                 break;
             #endregion
 
-            #region Pumps Last Cpmpleted Sale
-            case FusionMsgParser.Module.PumpsLastSale:
+            #region VIR Reader Status
+            case FusionMsgParser.Module.VirReaderStatus:
 
                 c_Logger.LogInfo("getting status from VIR : " + this.virCache.Count + " items");
 
-                int vpn = this.parser.getPumpID(msg);
+                int virId = this.parser.getPumpID(msg);
 
-                if (virCache.Contains(vpn))
+                if (virCache.Contains(virId))
                 {
-                    result = (FusionMsg)this.virCache[vpn];
+                    result = (FusionMsg)this.virCache[virId];
                 }
 
 

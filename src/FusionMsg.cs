@@ -300,8 +300,7 @@ public class FusionMsg
 
 class FusionMsgParser{
     /// <summary>
-    /// The topics CacheHandler files messages under; each value is the number the two
-    /// getModuleBy* methods return for it.
+    /// The topics CacheHandler files messages under, as the two getModuleBy* methods report them.
     /// </summary>
     public enum Module
     {
@@ -311,7 +310,8 @@ class FusionMsgParser{
         PumpsTotalizers = 4,
         PumpsPriceLevel = 5,
         PumpsPriceChange = 6,
-        PumpsLastSale = 8,
+        Echo = 7,
+        VirReaderStatus = 8,
         PumpTankDeliveryAvailable = 9,
         CompletedSalesDetails = 10,
         ForecourtConfiguration = 11,
@@ -329,114 +329,114 @@ class FusionMsgParser{
     /// Checks run top to bottom and the first prefix match wins. A not-subscribed reply is routed
     /// by the request named in its REQ parameter. 0 means no topic matched.
     /// </summary>
-    public int getModuleByResponseType(FusionMsg msg){
+    public Module getModuleByResponseType(FusionMsg msg){
 
        string evType = msg.getEventType();
        if(evType.StartsWith("EVT_PUMP_STATUS_CHANGE") 
            || isEventNotSubscribed(msg, "REQ_PUMP_STATUS_ID_")) {
-            return 1;
+            return Module.PumpsStatus;
        } 
        if(evType.StartsWith("EVT_PUMP_NEW_TRANSACTION")) {
-           return 9;
+           return Module.PumpTankDeliveryAvailable;
        }
               
        if(evType.StartsWith("RES_PUMP_GET_LAST_SALE_ID")){
-           return 2;
+           return Module.PumpsSales;
        }
             
        if(evType.StartsWith("RES_GET_SALE_DETAIL")) { 
-           return 10;
+           return Module.CompletedSalesDetails;
        }
        
        if(evType.StartsWith("EVT_PUMP_PRICE_LEVEL_ID_") 
            || isEventNotSubscribed(msg, "REQ_PUMP_GET_PRICE_LEVEL_ID")) {
-           return 5;
+           return Module.PumpsPriceLevel;
        }  
        if(evType.StartsWith("ECHO")) { 
-           return 7;
+           return Module.Echo;
        }
 
        if(evType.StartsWith("EVT_VIR_READER_STATUS_CHANGE_ID")
                 || isEventNotSubscribed(msg, "REQ_VIR_STATUS_ID_")) {
-           return 8;
+           return Module.VirReaderStatus;
        }
        
        if(evType.StartsWith("RES_FCRT_PUMPS_CONFIG")) {
-           return 11;
+           return Module.ForecourtConfiguration;
        } 
        if(evType.StartsWith("RES_FCRT_GRADES_CONFIG")) {
-           return 12;
+           return Module.GradesConfiguration;
        }
        if(evType.StartsWith("RES_FCRT_GET_GRAL_CONFIG")) { 
-           return 13;
+           return Module.GeneralConfiguration;
        }
        
        if(evType.StartsWith("EVT_PAYMENT_SALE_CLEARED")) { 
-           return 14;
+           return Module.PumpTankDeliveryTransaction;
        }
        
        if(evType.StartsWith("RES_GET_TANK_DELIVERY")
                 || isEventNotSubscribed(msg, "REQ_GET_TANK_DELIVERY")) {
-           return 15;
+           return Module.TankDeliveries;
        }
        
        if(evType.StartsWith("RES_LAST_TANK_DELIVERY_ID_")
                 || isEventNotSubscribed(msg, "REQ_LAST_TANK_DELIVERY_ID_")) {
-           return 16;
+           return Module.LastTankDeliveries;
        }  
        if(evType.StartsWith("RES_GET_FUSION_VERSION")) { 
-           return 17;
+           return Module.FusionVersion;
        }
        if(evType.StartsWith("EVT_NEW_PRICES_LOADED")) { 
-           return 18;
+           return Module.MonthEndReset;
        }
        if(evType.StartsWith("RES_FCRT_PRODUCTS_CONFIG")) {
-           return 19;
+           return Module.TankProductsConfiguration;
        }
 
        return 0;
 
     }
     
-     public int getModuleByRequestType(FusionMsg p_msg){
+     public Module getModuleByRequestType(FusionMsg p_msg){
 
        string reqType = p_msg.getEventType();
        // "REQ_PUMP_STATUS" is tested first, so any request starting with it maps to 1.
        if(reqType.StartsWith("REQ_PUMP_STATUS")) {
-         return 1;
+         return Module.PumpsStatus;
        }
        if(reqType.StartsWith("REQ_PUMP_GET_LAST_SALE_ID_")) {
-           return 2;
+           return Module.PumpsSales;
        }
        if(reqType.StartsWith("REQ_GET_SALE_DETAIL")) { 
-           return 10;
+           return Module.CompletedSalesDetails;
        }
        if(reqType.StartsWith("REQ_PUMP_GET_PRICE_LEVEL_ID_")) {
-           return 5;
+           return Module.PumpsPriceLevel;
        }
        if(reqType.StartsWith("REQ_VIR_STATUS_ID_")) {
-           return 8;
+           return Module.VirReaderStatus;
        }
        if(reqType.StartsWith("REQ_FCRT_PUMPS_CONFIG")) { 
-           return 11;
+           return Module.ForecourtConfiguration;
        }
        if(reqType.StartsWith("REQ_FCRT_GRADES_CONFIG")) {
-           return 12;
+           return Module.GradesConfiguration;
        } 
        if(reqType.StartsWith("REQ_FCRT_GET_GRAL_CONFIG")) {
-           return 13;
+           return Module.GeneralConfiguration;
        }  
        if(reqType.StartsWith("REQ_GET_TANK_DELIVERY")) {
-           return 15;
+           return Module.TankDeliveries;
        }
        if(reqType.StartsWith("REQ_LAST_TANK_DELIVERY_ID_")) {
-           return 16;
+           return Module.LastTankDeliveries;
        }  
        if(reqType.StartsWith("REQ_GET_FUSION_VERSION")) { 
-           return 17;
+           return Module.FusionVersion;
        }
        if(reqType.StartsWith("REQ_FCRT_PRODUCTS_CONFIG")) {
-           return 19;
+           return Module.TankProductsConfiguration;
        }
        return 0;
     }
