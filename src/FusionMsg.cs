@@ -145,11 +145,6 @@ public class FusionMsg
           m_mapParameters.Add(p_szParamName, Convert.ToString(p_iParamValue));
         }
 
-        public void afl(String p_szParamName, int p_lParamValue)
-        {
-            m_mapParameters.Add(p_szParamName, Convert.ToString(p_lParamValue));
-        }
-
     public void addParameter(String p_szParamName, Double p_dParamValue)
     {
       // Convert.ToString(double) uses the current culture, so the decimal separator depends on
@@ -159,7 +154,7 @@ public class FusionMsg
 
         public void addParameters (Hashtable parameters)
       {
-          IEnumerator ienumerator = ((IDictionary) parameters).Keys.GetEnumerator();
+          IEnumerator ienumerator = parameters.Keys.GetEnumerator();
           try
           {
             while (ienumerator.MoveNext())
@@ -445,17 +440,17 @@ class FusionMsgParser{
     /// This is true only for a not-subscribed reply whose REQ parameter starts with the given
     /// request name. A missing REQ reads as empty and matches only an empty prefix.
     /// </summary>
-    public bool isEventNotSubscribed(FusionMsg p_strMsg, String p_strOrigReq){
+    public bool isEventNotSubscribed(FusionMsg p_msg, String p_strOrigReq){
         
-        if(p_strMsg.getEventType().StartsWith("RES_EVENT_NOT_SUBSCRIBED") && 
-           p_strMsg.GetParameter("REQ").StartsWith(p_strOrigReq)){
+        if(p_msg.getEventType().StartsWith("RES_EVENT_NOT_SUBSCRIBED") && 
+           p_msg.GetParameter("REQ").StartsWith(p_strOrigReq)){
             return true;
         }       
         return false;
     }
     
-    public bool isEventNotSubscribed(FusionMsg p_strMsg){
-        return (p_strMsg.getEventType().StartsWith("RES_EVENT_NOT_SUBSCRIBED")) ? true : false;
+    public bool isEventNotSubscribed(FusionMsg p_msg){
+        return p_msg.getEventType().StartsWith("RES_EVENT_NOT_SUBSCRIBED");
     }
     
     /// <summary>

@@ -195,7 +195,7 @@ class FusionMsgFactory
             retVal.addParameter("GR", Grade);
         
         if (TransactionID > 0)        
-            retVal.afl("PAY_PID", TransactionID);
+            retVal.addParameter("PAY_PID", TransactionID);
         
         // An empty string leaves PAY_IN out. A null PaymentInformation is not equal to "", so it
         // is passed on to addParameter.
@@ -224,7 +224,7 @@ class FusionMsgFactory
             retVal.addParameter("GR", Grade);
 
         if (TransactionID > 0)
-            retVal.afl("PAY_PID", TransactionID);
+            retVal.addParameter("PAY_PID", TransactionID);
 
         return retVal;
     }
@@ -246,7 +246,7 @@ class FusionMsgFactory
         if ( Hose != null && Hose.Length > 0 )
             retVal.addParameter("HO", Hose);
         if (TransactionID > 0)          
-            retVal.afl("PAY_PID", TransactionID);
+            retVal.addParameter("PAY_PID", TransactionID);
         if (PaymentInformation != "")
         {
           retVal.addParameter("PAY_IN",PaymentInformation);
@@ -377,7 +377,7 @@ class FusionMsgFactory
         retVal.setEventType("REQ_GET_SALE_DETAIL");
         retVal.addParameter("RC", "ERROR");
         retVal.addParameter("MSG", "SSF_TRANS_ERROR_SALE_DETAIL_NOT_FOUND");
-        retVal.afl("SID", saleID);
+        retVal.addParameter("SID", saleID);
         return retVal;
     }
 
@@ -458,7 +458,7 @@ class FusionMsgFactory
             retVal.addParameter("HO", Hose);
         
         if (TransactionID > 0)          
-            retVal.afl("PAY_PID", TransactionID);
+            retVal.addParameter("PAY_PID", TransactionID);
         
         return retVal;
     }
@@ -486,7 +486,7 @@ class FusionMsgFactory
             retVal.addParameter("GR", Grade);
                
         if (TransactionID > 0)          
-            retVal.afl("PAY_PID", TransactionID);
+            retVal.addParameter("PAY_PID", TransactionID);
         
         return retVal;
     }
@@ -610,14 +610,14 @@ class FusionMsgFactory
     }
     
     /// <summary>
-    /// The shift id is added with afl, while PT is added as a string.
+    /// The shift id is added as a number, while PT is added as a string.
     /// </summary>
     public FusionMsg getPeriodStatusRequestByID( int shiftID ,string pt)
     {
         FusionMsg retVal = new FusionMsg();
         
         retVal.setEventType("REQ_SHIFT_PERIOD_STATUS_BY_ID");
-        retVal.afl( "SID", shiftID );
+        retVal.addParameter( "SID", shiftID );
 	    retVal.addParameter("PT", pt);
 
         return retVal;
