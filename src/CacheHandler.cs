@@ -326,32 +326,20 @@ class CacheHandler
 
             #region Forecourt Configuration
             case FusionMsgParser.Module.ForecourtConfiguration:
-                FusionMsg config = this.pumpsConfig;
-                if (config != null)
-                {
-                    result = config;
-                }
+                result = this.pumpsConfig;
                 break;
             #endregion
 
             #region Grades Configuration
             case FusionMsgParser.Module.GradesConfiguration:
-                FusionMsg gconfig = this.gradesConfig;
-                if (gconfig != null)
-                {
-                    result = gconfig;
-                }
+                result = this.gradesConfig;
                 break;
             #endregion
 
             #region General Configuration
             case FusionMsgParser.Module.GeneralConfiguration:
 
-                FusionMsg gnconfig = this.generalConfig;
-                if (gnconfig != null)
-                {
-                    result = gnconfig;
-                }
+                result = this.generalConfig;
                 break;
             #endregion
 
@@ -383,11 +371,7 @@ class CacheHandler
 
             #region Fusion Version
             case FusionMsgParser.Module.FusionVersion:
-                FusionMsg aIP = this.fusionVersion;
-                if (aIP != null)
-                {
-                    result = aIP;
-                }
+                result = this.fusionVersion;
                 break;
             #endregion
 
@@ -399,11 +383,7 @@ class CacheHandler
 
             #region Tank Products Configuration
             case FusionMsgParser.Module.TankProductsConfiguration:
-                FusionMsg tpconfig = this.productsConfig;
-                if (tpconfig != null)
-                {
-                    result = tpconfig;
-                }
+                result = this.productsConfig;
                 break;
             #endregion
 
