@@ -176,8 +176,6 @@ internal class FusionThread
     {
         byte[] data = null;
 
-        Exception eGeneric = null;
-
         try
         {
             data = System.Text.Encoding.ASCII.GetBytes(msg.Serialize());
@@ -192,9 +190,8 @@ internal class FusionThread
         }
         catch (Exception e)
         {
-            eGeneric = e;
             c_Logger.LogInfo("Exception on send message to Fusion : " + msg.Serialize());
-            c_Logger.LogInfo("Detail : " + eGeneric.Message);
+            c_Logger.LogInfo("Detail : " + e.Message);
             m_client.Close();
         }
     }
@@ -293,7 +290,6 @@ internal class FusionThread
         string msgReceived = null;
         FusionMsg msg;
         FusionMsg response;
-        Exception eGeneric = null;
 
         response = null;
         msg = null;
@@ -351,8 +347,7 @@ internal class FusionThread
         }
         catch (Exception e)
         {
-            eGeneric = e;
-            c_Logger.LogInfo("Error on get data from Fusion : " + eGeneric.Message);
+            c_Logger.LogInfo("Error on get data from Fusion : " + e.Message);
         }
     }
 
@@ -389,10 +384,7 @@ internal class FusionThread
 
     private bool connect()
     {
-        Exception eGeneric;
         IPEndPoint serverEndPoint = null;
-
-        eGeneric = null;
 
         m_lastConnectionAttempt = getTime();
 
@@ -409,13 +401,12 @@ internal class FusionThread
         }
         catch (Exception e)
         {
-            eGeneric = e;
-            c_Logger.LogInfo("FusionConnection::FusionConnect::Exception" + "[" + eGeneric.GetType().ToString() + ": " + eGeneric.Message + "]");
+            c_Logger.LogInfo("FusionConnection::FusionConnect::Exception" + "[" + e.GetType().ToString() + ": " + e.Message + "]");
         }
         return false;
     }
 
-    private void getFRCTConfig()
+    private void getFCRTConfig()
     {
         c_Logger.LogInfo("...Getting Forecout Configuration...");
         send(m_factory.getGeneralFCRTConfig());
@@ -461,7 +452,7 @@ internal class FusionThread
                     // previous controller can answer a new request.
                     if (connect())
                     {
-                        getFRCTConfig();
+                        getFCRTConfig();
                         if (updateCache())
                         {
                             do
@@ -575,7 +566,7 @@ internal class FusionThread
             if(cache.get(m_factory.getGeneralFCRTConfig()) == null &&
                 getTime() > (m_lastMsgReceivedTime + 30))
             {
-                getFRCTConfig();
+                getFCRTConfig();
             }
 
             if (cache.getFTMode().Equals("MASTER"))
@@ -596,12 +587,10 @@ internal class FusionThread
     /// </summary>
     private void reconnectToMaster()
     {
-        Exception eGeneric;
         IPEndPoint serverEndPoint;
         TcpClient masterClient;
 
         masterClient = null;
-        eGeneric = null;
         if (getTime() >= m_lastConnectionAttempt + 60)
         {
 
@@ -616,8 +605,7 @@ internal class FusionThread
             }
             catch (Exception e)
             {
-                eGeneric = e;
-                c_Logger.LogInfo("FusionTwins Mode: Master" + "[" + cache.getMasterIp() + "] still down! Exception:" + eGeneric.Message);
+                c_Logger.LogInfo("FusionTwins Mode: Master" + "[" + cache.getMasterIp() + "] still down! Exception:" + e.Message);
             }
             if (masterClient != null)
             {
@@ -635,7 +623,6 @@ internal class FusionThread
     private void getIpsFromFile()
     {
         string msg = null;
-        Exception n = null;
         StreamReader rd = null;
 
         FileInfo file = new FileInfo("FTIps.txt");
@@ -672,8 +659,7 @@ internal class FusionThread
         }
         catch (Exception e)
         {
-            n = e;
-            c_Logger.LogInfo("FusionTwins Mode: Unable to connect: " + n.Message);
+            c_Logger.LogInfo("FusionTwins Mode: Unable to connect: " + e.Message);
         }
         finally
         {
