@@ -45,7 +45,7 @@ namespace FusionClass
             // Timeouts below 500 ms are rejected and the current timeout is kept.
             if (miliSecs >= 500)
             {
-                m_pFusionConnection.setTimeout((int)miliSecs);
+                m_pFusionConnection.setTimeout(miliSecs);
                 return true;
             }
             else
@@ -483,8 +483,7 @@ namespace FusionClass
               {
                   if (String.IsNullOrEmpty(p_hose))
                   {
-                      int hoseParse = i;
-                      p_hose = hoseParse.ToString();
+                      p_hose = i.ToString();
                   }
                   else
                   {
@@ -535,7 +534,7 @@ namespace FusionClass
             // even though progress itself was read.
             if (fcrt != null && p_iGradeNum != 0)
             {
-                FusionGrade theGrade = fcrt.GetGradeDetail(Convert.ToInt32(p_iGradeNum));
+                FusionGrade theGrade = fcrt.GetGradeDetail(p_iGradeNum);
                 if (theGrade == null)
                 {
                     return 0;
@@ -1070,60 +1069,58 @@ namespace FusionClass
             {
                 return false;
             }
-            FusionPump _pump =  fcrt.o_Pump[p_pumpNR] ;
-            pump = _pump;
-            return _pump != null;
+            pump = fcrt.o_Pump[p_pumpNR];
+            return pump != null;
 
         }
         public bool SetSaleAsPumpTest(int p_lSaleID, ref int p_iPump, ref string p_strStatus, ref string p_strMsg)
         {
             // A tank ID of 0 is sent here, unlike the return-to-tank variant, which passes the
             // caller's tank.
-            FusionMsg tmp = m_pFusionConnection.FusionSendReceive(m_factory.getSetPumpTest(p_lSaleID, string.Empty, p_iPump, 0));
-            if (tmp == null)
+            FusionMsg response = m_pFusionConnection.FusionSendReceive(m_factory.getSetPumpTest(p_lSaleID, string.Empty, p_iPump, 0));
+            if (response == null)
             {
                 return false;
             }
 
             // PM is parsed only when present, so the caller's pump number is kept if the reply
             // omits it.
-            if (tmp.GetParameter("PM") != string.Empty)
-                p_iPump = System.Convert.ToInt32(tmp.GetParameter("PM"));
+            if (response.GetParameter("PM") != string.Empty)
+                p_iPump = System.Convert.ToInt32(response.GetParameter("PM"));
 
-            p_strStatus = tmp.GetParameter("ST");
-            p_strMsg = tmp.GetParameter("MSG");
+            p_strStatus = response.GetParameter("ST");
+            p_strMsg = response.GetParameter("MSG");
        
             return true;
         }
         public bool SetSaleAsPumpTestWithReturnToTank(int p_lSaleID, ref int p_iPump, ref string p_strStatus, ref string p_strMsg, ref int p_iTankId)
         {
-            FusionMsg tmp 
-                = m_pFusionConnection.FusionSendReceive(m_factory.getSetPumpTest(p_lSaleID, string.Empty, p_iPump, p_iTankId));
-            if (tmp == null)
+            FusionMsg response = m_pFusionConnection.FusionSendReceive(m_factory.getSetPumpTest(p_lSaleID, string.Empty, p_iPump, p_iTankId));
+            if (response == null)
             {
                 return false;
             }
 
-            if (tmp.GetParameter("PM") != string.Empty)
-                p_iPump = System.Convert.ToInt32(tmp.GetParameter("PM"));
+            if (response.GetParameter("PM") != string.Empty)
+                p_iPump = System.Convert.ToInt32(response.GetParameter("PM"));
 
-            p_strStatus = tmp.GetParameter("ST");
-            p_strMsg = tmp.GetParameter("MSG");
+            p_strStatus = response.GetParameter("ST");
+            p_strMsg = response.GetParameter("MSG");
 
             return true;
         }
 
         public bool ClearPumpTest(int p_lSaleID, ref int p_iPump, ref string p_strStatus, ref string p_strMsg)
         {
-            FusionMsg tmp = m_pFusionConnection.FusionSendReceive(m_factory.getClearPumpTest(p_lSaleID, "", p_iPump));
-            if (tmp == null)
+            FusionMsg response = m_pFusionConnection.FusionSendReceive(m_factory.getClearPumpTest(p_lSaleID, "", p_iPump));
+            if (response == null)
             {
                 return false;
             }
-            if (tmp.GetParameter("PM") != string.Empty)
-                p_iPump = System.Convert.ToInt32(tmp.GetParameter("PM"));
-            p_strStatus = tmp.GetParameter("ST");
-            p_strMsg = tmp.GetParameter("MSG");
+            if (response.GetParameter("PM") != string.Empty)
+                p_iPump = System.Convert.ToInt32(response.GetParameter("PM"));
+            p_strStatus = response.GetParameter("ST");
+            p_strMsg = response.GetParameter("MSG");
 
             return true;
         }
