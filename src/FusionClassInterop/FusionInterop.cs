@@ -146,10 +146,10 @@ namespace FusionClassInterop
             l_strID = null;
             l_strPumpStatus = null;
             l_strTempStatus = null;
-            FusionForecourt l_oFusionForecourtForecourt;
+            FusionForecourt l_oFusionForecourt;
 
-            l_oFusionForecourtForecourt = fusion.GetConfig();
-            if (l_oFusionForecourtForecourt == null)
+            l_oFusionForecourt = fusion.GetConfig();
+            if (l_oFusionForecourt == null)
             {
                 // With no configuration, this returns 0 and leaves p_strStatus as the caller
                 // passed it.
@@ -160,7 +160,7 @@ namespace FusionClassInterop
             // Pumps are numbered from 1 up to and including m_iPumps, so the status string has
             // exactly one character per pump, with pump 1 first. Four pumps in the states IDLE,
             // FUELLING, CALLING and ERROR give "1950".
-            for (l_iLoop = 1; l_iLoop <= l_oFusionForecourtForecourt.m_iPumps; ++l_iLoop)
+            for (l_iLoop = 1; l_iLoop <= l_oFusionForecourt.m_iPumps; ++l_iLoop)
             {
                 fusion.PumpStatus(l_iLoop, ref l_strPumpStatus,
                                  ref l_strID);
@@ -672,11 +672,10 @@ namespace FusionClassInterop
                 // El objeto que se le puso arriba solo per los siguiente datos    
                 FusionSale oSale = new FusionSale();
 
-                Int32 iResultado;
                 // Any nonzero result counts as found here, while the other sale readers accept
                 // only 1. When the lookup fails, both volumes come back empty instead of failing
                 // the whole call.
-                if ((iResultado = fusion.GetSale(l_oFusionSale.GetSaleID(), oSale)) != 0)
+                if (fusion.GetSale(l_oFusionSale.GetSaleID(), oSale) != 0)
                 {
                     st_InitialVolume = oSale.GetInitialVolume();
                     st_FinalVolume = oSale.GetFinalVolume();
@@ -958,18 +957,18 @@ namespace FusionClassInterop
                 return false;
             }
 
-            FusionGrade p_FusionGrade;
-            p_FusionGrade = fusionForecourt.GetGradeDetail(p_GradeNR);
+            FusionGrade fusionGrade;
+            fusionGrade = fusionForecourt.GetGradeDetail(p_GradeNR);
 
             // Both outputs are cleared before the lookup, so on false the caller gets empty
             // strings and not its own old values.
             p_GradeName = String.Empty;
             p_GradeColor = String.Empty;
 
-            if (p_FusionGrade != null)
+            if (fusionGrade != null)
             {
-                p_GradeName = p_FusionGrade.m_gradeDescription;
-                p_GradeColor = p_FusionGrade.m_gradeColor;
+                p_GradeName = fusionGrade.m_gradeDescription;
+                p_GradeColor = fusionGrade.m_gradeColor;
 
                 return true;
             }
@@ -1192,9 +1191,7 @@ namespace FusionClassInterop
                     // the same tank order.
                     if (tankId == String.Empty)
                     {
-                        Int32 l_tmpInt;
-                        l_tmpInt = fusionTankDeliveryForTank.GetTankId();
-                        tankId = l_tmpInt.ToString();
+                        tankId = fusionTankDeliveryForTank.GetTankId().ToString();
                         finalProdHeigth = fusionTankDeliveryForTank.GetFinalProductHeight();
                         finalProdVol = fusionTankDeliveryForTank.GetFinalProductVolume();
                         finalWaterHeigth = fusionTankDeliveryForTank.GetFinalWaterHeight();
@@ -1259,7 +1256,7 @@ namespace FusionClassInterop
                 fusionTankDelivery.GetTankId();
                 // The delivery ID is boxed into a ValueType so it can travel through the ref
                 // parameter as a variant.
-                deliveryId = (System.ValueType)fusionTankDelivery.GetDeliveryId();
+                deliveryId = fusionTankDelivery.GetDeliveryId();
                 finalProdHeigth = fusionTankDelivery.GetFinalProductHeight();
                 finalProdVol = fusionTankDelivery.GetFinalProductVolume();
                 finalWaterHeigth = fusionTankDelivery.GetFinalWaterHeight();
@@ -1337,10 +1334,7 @@ namespace FusionClassInterop
 
                     if (prodNr == String.Empty)
                     {
-                        Int32 l_tmpInt;
-                        l_tmpInt = fusionProduct.m_iProductNr;
-
-                        prodNr = l_tmpInt.ToString();
+                        prodNr = fusionProduct.m_iProductNr.ToString();
                     }
                     else
                     {
