@@ -16,7 +16,6 @@ namespace FusionClass
         {
            m_iPumps = 0;
            m_iConfigurationID= 0;
-           m_iPumps = 0;
            o_Pump = new FusionPump[65];
            m_grades = new Dictionary<int, FusionGrade>();           
         }
@@ -29,7 +28,7 @@ namespace FusionClass
         FusionMsg c_FusionMsg = new FusionMsg(p_strFusionMsg);
         
         int c_Pumps;
-        int c_Heses;
+        int c_Hoses;
         
         if (c_FusionMsg.GetParameter("PUMPS") != string.Empty)
             o_FusionForecourt.m_iPumps = System.Convert.ToInt16(c_FusionMsg.GetParameter("PUMPS"));
@@ -54,13 +53,13 @@ namespace FusionClass
            o_FusionForecourt.o_Pump[c_Pumps].m_iHoses = System.Convert.ToInt16(c_FusionMsg.GetParameter("P" + string.Format("{0:000}", c_Pumps) + "HOSES"));
            o_FusionForecourt.o_Pump[c_Pumps].m_iPriceLevel = System.Convert.ToInt16(c_FusionMsg.GetParameter("P" + string.Format("{0:000}", c_Pumps) + "PRCLV"));
            // Get the hoses information for each pump
-           for (c_Heses = 1; c_Heses <= o_FusionForecourt.o_Pump[c_Pumps].m_iHoses; c_Heses++)
+           for (c_Hoses = 1; c_Hoses <= o_FusionForecourt.o_Pump[c_Pumps].m_iHoses; c_Hoses++)
            {
-               o_FusionForecourt.o_Pump[c_Pumps].o_Hose[c_Heses] = new FusionHose();
-               o_FusionForecourt.o_Pump[c_Pumps].o_Hose[c_Heses].m_iGradeNr = System.Convert.ToInt32(c_FusionMsg.GetParameter("P" + string.Format("{0:000}", c_Pumps) + "H" + string.Format("{0:0}", c_Heses) + "GRADE"));
-               o_FusionForecourt.o_Pump[c_Pumps].o_Hose[c_Heses].m_strPPU = c_FusionMsg.GetParameter("P" + string.Format("{0:000}", c_Pumps) + "H" + string.Format("{0:0}", c_Heses) + "PRICE");
-               o_FusionForecourt.o_Pump[c_Pumps].o_Hose[c_Heses].m_iPhysicalID= System.Convert.ToInt16(c_FusionMsg.GetParameter("P" + string.Format("{0:000}", c_Pumps) + "H" + string.Format("{0:0}", c_Heses) + "PHID"));
-               o_FusionForecourt.o_Pump[c_Pumps].o_Hose[c_Heses].m_strTanks = c_FusionMsg.GetParameter("P" + string.Format("{0:000}", c_Pumps) + "H" + string.Format("{0:0}", c_Heses) + "TNKS");              
+               o_FusionForecourt.o_Pump[c_Pumps].o_Hose[c_Hoses] = new FusionHose();
+               o_FusionForecourt.o_Pump[c_Pumps].o_Hose[c_Hoses].m_iGradeNr = System.Convert.ToInt32(c_FusionMsg.GetParameter("P" + string.Format("{0:000}", c_Pumps) + "H" + string.Format("{0:0}", c_Hoses) + "GRADE"));
+               o_FusionForecourt.o_Pump[c_Pumps].o_Hose[c_Hoses].m_strPPU = c_FusionMsg.GetParameter("P" + string.Format("{0:000}", c_Pumps) + "H" + string.Format("{0:0}", c_Hoses) + "PRICE");
+               o_FusionForecourt.o_Pump[c_Pumps].o_Hose[c_Hoses].m_iPhysicalID= System.Convert.ToInt16(c_FusionMsg.GetParameter("P" + string.Format("{0:000}", c_Pumps) + "H" + string.Format("{0:0}", c_Hoses) + "PHID"));
+               o_FusionForecourt.o_Pump[c_Pumps].o_Hose[c_Hoses].m_strTanks = c_FusionMsg.GetParameter("P" + string.Format("{0:000}", c_Pumps) + "H" + string.Format("{0:0}", c_Hoses) + "TNKS");              
            }
         }
         
@@ -121,7 +120,7 @@ namespace FusionClass
                IEnumerator<FusionGrade> valueEnumerator = valueColl.GetEnumerator();
                while (valueEnumerator.MoveNext())
                {
-                   grade = (FusionGrade)valueEnumerator.Current;
+                   grade = valueEnumerator.Current;
                    if (grade.m_gradeNR == id)
                    {
                        return grade;
@@ -139,7 +138,7 @@ namespace FusionClass
            IEnumerator<FusionGrade> valueEnumerator = valueColl.GetEnumerator();           
            while (valueEnumerator.MoveNext())
            {
-               grade = (FusionGrade)valueEnumerator.Current;
+               grade = valueEnumerator.Current;
                if (grade.m_gradeNR == id)
                {                                   
                    return grade.m_gradeDescription;
