@@ -147,15 +147,13 @@ partial class Log
         // carry their time, and the reverse puts the newest first.
         Array.Sort(LogList, StringComparer.Ordinal);
         Array.Reverse(LogList);
-            int listCount = LogList.Length;
-            int backupCount = backupSlots;
         // When backupSlots is 0, every backup is deleted. When it is negative, the loop starts at
         // a negative index and throws.
-        if (listCount > backupCount)
+        if (LogList.Length > backupSlots)
         {            
             //borrar desde donde no se guardaran mas
 
-            for (i = backupCount; i < listCount; i++)
+            for (i = backupSlots; i < LogList.Length; i++)
             {
                 // Each removal is logged before the delete, and this call writes through LogWrite
                 // directly, without waiting on the rotation.
