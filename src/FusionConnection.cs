@@ -8,7 +8,7 @@ class FusionConnection
 
     public FusionConnection(string p_strServer)
     {
-        m_oClient = FusionThread.getInstance(p_strServer, Module1.port);
+        m_oClient = FusionThread.getInstance(p_strServer, FusionSettings.port);
     }
 
     public FusionMsg FusionSendReceive(FusionMsg p_strMessage)

@@ -1,7 +1,7 @@
 // Stand-in for the forecourt controller, a device we cannot have here. It listens on TCP, reads the
 // library's messages framed as FusionMsg.Serialize writes them, prints each one on a line, and
 // answers from a data file: one reply a line, "REQUEST_EVENT[|KEY=VALUE...] > REPLY_EVENT|KEY=VALUE|...".
-// Usage: ForecourtController <data file> [address, default 127.0.0.1] [port, default Module1.port]
+// Usage: ForecourtController <data file> [address, default 127.0.0.1] [port, default FusionSettings.port]
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -27,7 +27,7 @@ class ForecourtController
         }
         LoadRules(args[0]);
         IPAddress address = IPAddress.Parse(args.Length > 1 ? args[1] : "127.0.0.1");
-        int port = args.Length > 2 ? int.Parse(args[2]) : Module1.port;
+        int port = args.Length > 2 ? int.Parse(args[2]) : FusionSettings.port;
 
         TcpListener listener = new TcpListener(address, port);
         listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);

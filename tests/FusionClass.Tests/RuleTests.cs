@@ -176,7 +176,7 @@ public class RuleTests
     public void ReplyWithItsHeaderSplitAcrossReadsIsReadWhole()
     {
         m_fixture.Disconnect();
-        TcpListener listener = new TcpListener(IPAddress.Parse("127.0.0.6"), Module1.port);
+        TcpListener listener = new TcpListener(IPAddress.Parse("127.0.0.6"), FusionSettings.port);
         listener.Start();
         TcpClient controller = null;
         // Answers the first request, the general configuration, in two writes, the first three

@@ -1,7 +1,7 @@
 /// <summary>
 /// Settings shared by the whole library.
 /// </summary>
-public static class Module1
+public static class FusionSettings
 {
     /// <summary>
     /// TCP port of the forecourt controller; every connection, the twin's included, uses it.
