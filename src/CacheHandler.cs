@@ -112,11 +112,11 @@ class CacheHandler
                 this.virCache.Add(virId, msg);
                 break;
             #endregion
-            #region Pumps Tank Deliveries 
-            // Both delivery messages are handled as the end of a sale, so they clear the sale from
+            #region Pump Sale Transactions
+            // Both messages are handled as the end of a sale, so they clear the sale from
             // the detail and pump-sales tables rather than being stored themselves.
-            case FusionMsgParser.Module.PumpTankDeliveryAvailable:
-            case FusionMsgParser.Module.PumpTankDeliveryTransaction:
+            case FusionMsgParser.Module.PumpNewTransaction:
+            case FusionMsgParser.Module.PaymentSaleCleared:
                 removeSaleTransaction(msg);
                 break;
             #endregion
@@ -172,10 +172,10 @@ class CacheHandler
                 break;
             #endregion
 
-            #region Month End Reset Events
-            // A month-end reset drops the forecourt configuration and all price levels, so get
+            #region New Prices Loaded
+            // New prices drop the forecourt configuration and all price levels, so get
             // returns null for them until fresh messages arrive.
-            case FusionMsgParser.Module.MonthEndReset:
+            case FusionMsgParser.Module.NewPricesLoaded:
 
                 // clear pumps price config
                 this.pumpsConfig = null;
@@ -375,9 +375,9 @@ class CacheHandler
                 break;
             #endregion
 
-            #region Month End Reset Events
+            #region New Prices Loaded
 
-            case FusionMsgParser.Module.MonthEndReset:
+            case FusionMsgParser.Module.NewPricesLoaded:
                 break;
             #endregion
 

@@ -307,16 +307,16 @@ class FusionMsgParser{
         PumpsPriceChange = 6,
         Echo = 7,
         VirReaderStatus = 8,
-        PumpTankDeliveryAvailable = 9,
+        PumpNewTransaction = 9,
         CompletedSalesDetails = 10,
         ForecourtConfiguration = 11,
         GradesConfiguration = 12,
         GeneralConfiguration = 13,
-        PumpTankDeliveryTransaction = 14,
+        PaymentSaleCleared = 14,
         TankDeliveries = 15,
         LastTankDeliveries = 16,
         FusionVersion = 17,
-        MonthEndReset = 18,
+        NewPricesLoaded = 18,
         TankProductsConfiguration = 19
     }
 
@@ -332,7 +332,7 @@ class FusionMsgParser{
             return Module.PumpsStatus;
        } 
        if(evType.StartsWith("EVT_PUMP_NEW_TRANSACTION")) {
-           return Module.PumpTankDeliveryAvailable;
+           return Module.PumpNewTransaction;
        }
               
        if(evType.StartsWith("RES_PUMP_GET_LAST_SALE_ID")){
@@ -367,7 +367,7 @@ class FusionMsgParser{
        }
        
        if(evType.StartsWith("EVT_PAYMENT_SALE_CLEARED")) { 
-           return Module.PumpTankDeliveryTransaction;
+           return Module.PaymentSaleCleared;
        }
        
        if(evType.StartsWith("RES_GET_TANK_DELIVERY")
@@ -383,7 +383,7 @@ class FusionMsgParser{
            return Module.FusionVersion;
        }
        if(evType.StartsWith("EVT_NEW_PRICES_LOADED")) { 
-           return Module.MonthEndReset;
+           return Module.NewPricesLoaded;
        }
        if(evType.StartsWith("RES_FCRT_PRODUCTS_CONFIG")) {
            return Module.TankProductsConfiguration;
@@ -396,7 +396,7 @@ class FusionMsgParser{
      public Module getModuleByRequestType(FusionMsg p_msg){
 
        string reqType = p_msg.getEventType();
-       // "REQ_PUMP_STATUS" is tested first, so any request starting with it maps to 1.
+       // "REQ_PUMP_STATUS" is tested first, so any request starting with it maps to PumpsStatus.
        if(reqType.StartsWith("REQ_PUMP_STATUS")) {
          return Module.PumpsStatus;
        }
